@@ -212,7 +212,7 @@ namespace OSDiag.Classes
                 lifeSignCheck.StopCheck();
                 string strKey = s_dWatchdogCheckLifeSigns.ElementAt(i).Key;
                 s_dWatchdogCheckLifeSigns[strKey] = lifeSignCheck;
-                logger.Info(String.Format("StartTimeoutStopwatch {0}", strKey));
+                logger.Info(String.Format("StopTimeoutStopwatch {0}", strKey));
             }
         }
         private static void HandleShutdownProcess(string strMyOsNo)
