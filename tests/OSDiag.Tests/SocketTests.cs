@@ -110,8 +110,9 @@ namespace OSDiag.Tests
             UdpSocket sock = new UdpSocket("127.0.0.2");
             sock.NetworkIpAvailable = true;
 
-            new NetworkObserver().SetNetworkIPCheck(ref sock);
-            new NetworkObserver().CheckAddressConnenctions();
+            NetworkObserver observer = new NetworkObserver();
+            observer.SetNetworkIPCheck(ref sock);
+            observer.CheckAddressConnenctions();
 
             Assert.False(sock.NetworkIpAvailable);
         }
