@@ -21,9 +21,12 @@ namespace OSDiag.Classes
                 RedirectStandardOutput = true
             });
 
+            // Standard output is drained and discarded, and stderr is read to its end before the
+            // wait, so a full pipe never blocks the command.
+            process.BeginOutputReadLine();
+            string standardErr = process.StandardError.ReadToEnd();
             process.WaitForExit();
 
-            string standardErr = process.StandardError.ReadToEnd();
             // ExitCode is read before Close, which releases the process and makes ExitCode
             // unavailable.
             int exitCode = process.ExitCode;
