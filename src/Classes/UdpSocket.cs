@@ -100,10 +100,11 @@ namespace OSDiag.Classes
             }
             catch (Exception exp)
             {
-                // On any failure the partly set up socket is closed and socketConnected stays
-                // false.
+                // On any failure the partly set up socket is closed, socketConnected stays false
+                // and the stopwatch restarts, so ReadNonBlocking tries again after 5 s.
                 logger.Warn(string.Format("Socket exception during connect:\n{0}", exp));
                 this.Disconnect();
+                watchReconnectWait.Restart();
                 return;
             }
 

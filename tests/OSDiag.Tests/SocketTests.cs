@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using OSDiag.Classes;
 using Xunit;
@@ -97,6 +99,31 @@ namespace OSDiag.Tests
                     byteData = byteData.Concat(byteRead.Take(nBytes)).ToArray();
                 }
                 Assert.Equal(s_byteLifeSigns, byteData);
+            }
+            finally
+            {
+                sock.Disconnect();
+            }
+        }
+
+        [Fact]
+        public void UdpSocketRetriesAFailedConnectAfterTheWait()
+        {
+            UdpSocket sock = new UdpSocket("127.0.0.1");
+            sock.NetworkIpAvailable = true;
+            int nBytes;
+            try
+            {
+                // A socket that holds the port without sharing it makes the Bind in Connect fail.
+                using (UdpClient blocker = new UdpClient(new IPEndPoint(IPAddress.Loopback, 43912)))
+                {
+                    sock.Connect();
+                    Assert.False(sock.SocketConnected);
+                }
+
+                Thread.Sleep(5100);
+                sock.ReadNonBlocking(out nBytes);
+                Assert.True(sock.SocketConnected);
             }
             finally
             {
