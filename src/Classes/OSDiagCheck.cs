@@ -61,12 +61,12 @@ namespace OSDiag.Classes
             int count = s_dWatchdogStatusList.Count;
             for (int i = 0; i < count; i++)
             {
-                // Acknowledges failures by turning 3 into 1. The same index is used on both
-                // dictionaries, which relies on them holding the same keys in the same order. They
-                // are filled together and never shrink.
+                // Acknowledges failures by turning 3 into 1. Only the status list is enumerated: the
+                // evaluate thread writes into the life-sign dictionary, which would break an
+                // enumeration of it from this thread.
                 if (s_dWatchdogStatusList.ElementAt(i).Value.Status == 3)
                 {
-                    s_dWatchdogStatusList[s_dWatchdogCheckLifeSigns.ElementAt(i).Key].Status = 1;
+                    s_dWatchdogStatusList.ElementAt(i).Value.Status = 1;
                 }
             }
         }

@@ -131,8 +131,11 @@ namespace OSDiag.Classes
             }
             catch (Exception exp)
             {
-                // Exceptions are logged and swallowed, and the success line is skipped.
+                // Exceptions are logged and swallowed, and the success line is skipped; the socket
+                // is closed all the same, for example when dropping the membership failed.
                 logger.Warn(string.Format("Disconnect Exception:\n{0}", exp));
+                if (winUdpSock != null)
+                    winUdpSock.Close();
                 return;
             }
 
