@@ -35,7 +35,7 @@ namespace OSDiag.Classes
         private FlashAnimationController()
         {
             _callingDispatcherThread = Dispatcher.CurrentDispatcher;
-            FlashAnimationControllerManager.GetInstance().FlashOpacityChangedEvent += new FlashAnimationControllerManager.FlashOpacityChangedHandler(FlashAnimationControllerManager_testEvent);
+            FlashAnimationControllerManager.GetInstance().FlashOpacityChangedEvent += new FlashAnimationControllerManager.FlashOpacityChangedHandler(FlashAnimationControllerManager_FlashOpacityChangedEvent);
         }
 
         public static FlashAnimationController GetInstance()
@@ -46,7 +46,7 @@ namespace OSDiag.Classes
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        private void FlashAnimationControllerManager_testEvent(double flashOpacityNewValue)
+        private void FlashAnimationControllerManager_FlashOpacityChangedEvent(double flashOpacityNewValue)
         {
             // Nothing is queued while no binding listens for PropertyChanged.
             if ((null != PropertyChanged) && (null != _callingDispatcherThread))

@@ -11,7 +11,7 @@ namespace OSDiag.Classes
         /// <summary>
         /// One shared instance; every controller subscribes to its event.
         /// </summary>
-        private static FlashAnimationControllerManager _flashAnimationController = null;
+        private static FlashAnimationControllerManager _flashAnimationControllerManager = null;
 
         public delegate void FlashOpacityChangedHandler(double flashOpacityNewValue);
         public event FlashOpacityChangedHandler FlashOpacityChangedEvent;
@@ -43,12 +43,12 @@ namespace OSDiag.Classes
 
         public static FlashAnimationControllerManager GetInstance()
         {
-            if (null == _flashAnimationController)
+            if (null == _flashAnimationControllerManager)
             {
-                _flashAnimationController = new FlashAnimationControllerManager();
+                _flashAnimationControllerManager = new FlashAnimationControllerManager();
             }
 
-            return _flashAnimationController;
+            return _flashAnimationControllerManager;
         }
 
         /// <summary>
@@ -57,14 +57,14 @@ namespace OSDiag.Classes
         /// </summary>
         public static void ResetFlashAnimationControllerManager()
         {
-            _flashAnimationController = null;
+            _flashAnimationControllerManager = null;
         }
 
         private static void ChangedCallBack(DependencyObject o, DependencyPropertyChangedEventArgs e)
         {
             // The event is raised on the current static instance, not on o; while that instance is
             // null, changes are ignored.
-            if (null == _flashAnimationController)
+            if (null == _flashAnimationControllerManager)
             {
                 return;
             }
@@ -74,7 +74,7 @@ namespace OSDiag.Classes
             // Equal values raise nothing, so subscribers hear only the flips.
             if (oldval != newval)
             {
-                _flashAnimationController.RaiseFlashOpacityChangedEvent(newval);
+                _flashAnimationControllerManager.RaiseFlashOpacityChangedEvent(newval);
             }
         }
 
@@ -91,12 +91,12 @@ namespace OSDiag.Classes
         /// </summary>
         protected override Freezable CreateInstanceCore()
         {
-            if (null == _flashAnimationController)
+            if (null == _flashAnimationControllerManager)
             {
-                _flashAnimationController = new FlashAnimationControllerManager();
+                _flashAnimationControllerManager = new FlashAnimationControllerManager();
             }
 
-            return _flashAnimationController;
+            return _flashAnimationControllerManager;
         }
     }
 }
