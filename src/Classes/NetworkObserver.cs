@@ -26,7 +26,7 @@ namespace OSDiag.Classes
             IPWatchList.Add(udpSocket.EpLocal.Address.ToString(), udpSocket);
         }
 
-        public void CheckAddressConnenctions()
+        public void CheckAddressConnections()
         {
             // The old flags are copied before the update, so only real changes are logged.
             Dictionary<string, bool> oldIPWatchList = IPWatchList.ToDictionary(entry => entry.Key, entry => entry.Value.NetworkIpAvailable);

@@ -132,7 +132,7 @@ namespace OSDiag.Classes
             UpdateWatchdogTimers();
             while (true)
             {
-                EvalutateWatchdogStates(myOsNo);
+                EvaluateWatchdogStates(myOsNo);
                 if (s_bShutdownHandling)
                 {
                     HandleShutdownProcess(myOsNo);
@@ -279,7 +279,7 @@ namespace OSDiag.Classes
                 }
             }
         }
-        private static void EvalutateWatchdogStates(string strMyOsNo)
+        private static void EvaluateWatchdogStates(string strMyOsNo)
         {
             bool bRequestForgroundApp = false;
             int OsNoState = 0;

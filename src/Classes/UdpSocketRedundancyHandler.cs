@@ -51,7 +51,7 @@ namespace OSDiag.Classes
                 networkObserver.SetNetworkIPCheck(ref sockUdpRed);
             }
 
-            networkObserver.CheckAddressConnenctions();
+            networkObserver.CheckAddressConnections();
 
             sockUdp.Connect();
 
@@ -70,7 +70,7 @@ namespace OSDiag.Classes
             // everything read is discarded and the loop does not return.
             do   // repeat while there is not any data readable from both sockets 
             {
-                networkObserver.CheckAddressConnenctions();
+                networkObserver.CheckAddressConnections();
 
                 byteSocketData = sockUdp.ReadNonBlocking(out nBytesReceived);
 

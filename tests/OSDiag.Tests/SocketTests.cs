@@ -139,7 +139,7 @@ namespace OSDiag.Tests
 
             NetworkObserver observer = new NetworkObserver();
             observer.SetNetworkIPCheck(ref sock);
-            observer.CheckAddressConnenctions();
+            observer.CheckAddressConnections();
 
             Assert.False(sock.NetworkIpAvailable);
         }
